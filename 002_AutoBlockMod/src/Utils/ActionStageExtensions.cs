@@ -1,0 +1,16 @@
+using TaleWorlds.MountAndBlade;
+
+namespace AutoBlockMod.Utils
+{
+    /// <summary>
+    /// Extension helpers for reading an agent's action stage.
+    /// </summary>
+    public static class ActionStageExtensions
+    {
+        /// <summary>
+        /// Only the release stage counts as attacking. The ready and quick-ready stages do not.
+        /// </summary>
+        public static bool IsAttacking(this Agent.ActionStage flag) => flag == Agent.ActionStage.AttackRelease;
+        public static bool IsAttack(this Agent.ActionStage flag) => flag == Agent.ActionStage.AttackReady || flag == Agent.ActionStage.AttackQuickReady || flag == Agent.ActionStage.AttackRelease;
+    }
+}
