@@ -63,9 +63,9 @@ public static class AutoBlockerBase
 
         foreach (var agent in nearbyEnemies)
         {
-            // The raw offset is projected onto the look direction, then compared with
+            // The normalized offset is projected onto the look direction, then compared with
             // cos(AutoBlockAngle). With the default 25, the limit is about 0.906.
-            var relativeDirection = Vec3.DotProduct(Agent.Main.LookDirection, agent.Position - Agent.Main.Position);
+            var relativeDirection = Vec3.DotProduct(Agent.Main.LookDirection, (agent.Position - Agent.Main.Position).NormalizedCopy());
             var limit = (float)Math.Cos(settings.AutoBlockAngle * Math.PI / 180); // Градусы в радианы → cos
             if (relativeDirection < limit) continue;
 
