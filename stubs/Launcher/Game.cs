@@ -29,9 +29,9 @@ namespace Launcher
         private readonly List<MBSubModuleBase> _subModules = new List<MBSubModuleBase>();
         private readonly Team _enemyTeam = new Team();
 
-        public Mission Mission { get; }
-        public MissionMainAgentController Controller { get; } = new MissionMainAgentController { MissionScreen = new MissionScreen() };
-        public AgentApplyDamageModel DamageModel { get; } = new AgentApplyDamageModel();
+        private readonly Mission _mission;
+        private readonly MissionMainAgentController _controller = new MissionMainAgentController { MissionScreen = new MissionScreen() };
+        private readonly AgentApplyDamageModel _damageModel = new AgentApplyDamageModel();
 
         public static void Main(string[] args)
         {
@@ -62,9 +62,9 @@ namespace Launcher
             HotKeyManager.RegisterCategory(combat);
             Input.KeysDown.Clear();
 
-            Mission.Current = Mission = new Mission { PlayerTeam = new Team(), InputManager = new InputContext(combat) };
-            Agent.Main = new Agent { Team = Mission.PlayerTeam, LookDirection = new Vec3(0f, 1f) };
-            Mission.Agents.Add(Agent.Main);
+            Mission.Current = _mission = new Mission { PlayerTeam = new Team(), InputManager = new InputContext(combat) };
+            Agent.Main = new Agent { Team = _mission.PlayerTeam, LookDirection = new Vec3(0f, 1f) };
+            _mission.Agents.Add(Agent.Main);
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace Launcher
                 switch (words[0])
                 {
                     case "enemy":
-                        Mission.Agents.Add(new Agent
+                        _mission.Agents.Add(new Agent
                         {
                             Team = _enemyTeam,
                             Position = new Vec3(Number(words[1]), Number(words[2])),
@@ -114,7 +114,7 @@ namespace Launcher
                         });
                         return null;
                     case "clear":
-                        Mission.Agents.RemoveAll(a => a != Agent.Main);
+                        _mission.Agents.RemoveAll(a => a != Agent.Main);
                         return null;
                     case "weapon":
                         Agent.Main.WieldedWeapon = new MissionWeapon(new WeaponComponentData { WeaponClass = Named<WeaponClass>("", words[1]) });
@@ -128,7 +128,7 @@ namespace Launcher
                         Input.KeysDown.UnionWith(held);
                         return null;
                     case "aim":
-                        Controller.AimedDefend = Named<Agent.MovementControlFlag>("Defend", words[1]);
+                        _controller.AimedDefend = Named<Agent.MovementControlFlag>("Defend", words[1]);
                         return null;
                     case "tick":
                         return Tick(words.Length > 1 ? Number(words[1]) : 0.1f);
@@ -139,7 +139,7 @@ namespace Launcher
                             IsMissile = words[1] == "missile" || (words[1] == "melee" ? false : throw new FormatException()),
                             MissileStartingPosition = new Vec3(Number(words[2]), Number(words[3]), Number(words[4])),
                         };
-                        return string.Format(CultureInfo.InvariantCulture, "damage {0}", DamageModel.CalculateDamage(attack, collision, Number(words[5])));
+                        return string.Format(CultureInfo.InvariantCulture, "damage {0}", _damageModel.CalculateDamage(attack, collision, Number(words[5])));
                 }
                 return $"unknown command: {words[0]}";
             }
@@ -154,15 +154,15 @@ namespace Launcher
         /// </summary>
         private string Tick(float dt)
         {
-            Mission.CurrentTime += dt;
+            _mission.CurrentTime += dt;
             foreach (var subModule in _subModules)
                 subModule.OnApplicationTick(dt);
-            Controller.OnPreMissionTick(dt);
+            _controller.OnPreMissionTick(dt);
 
             var player = Agent.Main;
             var defend = player.GetDefendMovementFlag();
             return string.Format(CultureInfo.InvariantCulture, "time {0:0.00} defend {1} look ({2:0.00}, {3:0.00}, {4:0.00}) move ({5:0.00}, {6:0.00})",
-                Mission.CurrentTime, defend == 0 ? "none" : defend.ToString(), player.LookDirection.x, player.LookDirection.y,
+                _mission.CurrentTime, defend == 0 ? "none" : defend.ToString(), player.LookDirection.x, player.LookDirection.y,
                 player.LookDirection.z, player.MovementInputVector.x, player.MovementInputVector.y);
         }
 
