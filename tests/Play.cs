@@ -46,10 +46,14 @@ public static class Play
     /// </summary>
     public static string Defend(this Game game, params string[] commands)
     {
-        var output = "";
+        var ticked = false;
         foreach (var command in commands)
-            Assert.StartsWith("time", output = game.Run(command) ?? "time");
-        if (!output.Contains("defend")) game.Run("tick");
+        {
+            var output = game.Run(command);
+            Assert.True(output is null || output.StartsWith("time"), output);
+            ticked = output is not null;
+        }
+        if (!ticked) game.Run("tick");
         var defend = Agent.Main.GetDefendMovementFlag();
         return defend == 0 ? "none" : defend.ToString();
     }

@@ -27,7 +27,11 @@ namespace TaleWorlds.Library
         public float Length => (float)Math.Sqrt(x * x + y * y + z * z);
         public Vec2 AsVec2 => new Vec2(x, y);
 
-        public Vec3 NormalizedCopy() => Length > 0f ? new Vec3(x / Length, y / Length, z / Length) : this;
+        public Vec3 NormalizedCopy()
+        {
+            var length = Length;
+            return length > 0f ? new Vec3(x / length, y / length, z / length) : this;
+        }
         public float Distance(Vec3 v) => (this - v).Length;
         public static float DotProduct(Vec3 a, Vec3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vec3 operator -(Vec3 a, Vec3 b) => new Vec3(a.x - b.x, a.y - b.y, a.z - b.z);
