@@ -67,6 +67,7 @@ public class AutoBlockTests
         Assert.Equal("none", game.Defend(LeftSwing));
         game.Defend("keys defend");
         Assert.Equal("DefendRight", game.Defend());
+        Assert.Equal("DefendRight", game.Defend("clear", "enemy 0 2 up release 0.1"));
         Assert.Equal("none", game.Defend("clear", "enemy 0 2 up release 0.5"));
         Assert.Equal("DefendUp", game.Defend());
     }

@@ -26,14 +26,13 @@ public static class HoldBlockMode
         var blockDir = AutoBlockerBase.AttackToBlockDir.TryGetValue(focusEnemy.AttackDirection, out var dir) ? dir : 0;
         if (blockDir != 0)
         {
-            // The reset is requested as soon as the direction differs, even before 30% progress
-            // allows the switch.
-            if (AutoBlockerBase.BlockDirection != blockDir)
-                IsReset = true;
-
             var progress = focusEnemy.GetCurrentActionProgress(1);
 
+            // The reset is requested when 30% progress allows the switch to a new direction.
             // Until then the previous BlockDirection stays applied.
+            if (progress >= 0.3f && AutoBlockerBase.BlockDirection != blockDir)
+                IsReset = true;
+
             if (progress >= 0.3f)
                 AutoBlockerBase.BlockDirection = blockDir;
         }
