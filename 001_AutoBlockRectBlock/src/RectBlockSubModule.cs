@@ -30,7 +30,7 @@ namespace AutoBlockRectBlock
                 harmony.PatchAll();
                 _patched = true;
             }
-            catch { }
+            catch (System.Exception e) { TaleWorlds.Library.Debug.Print("AutoBlockRectBlock: patching failed: " + e); }
         }
 
         protected override void OnApplicationTick(float dt)

@@ -1,4 +1,4 @@
-// Stands in for the game's TaleWorlds.Library: plain vector math and a list.
+// Stands in for the game's TaleWorlds.Library: plain vector math, a list and the log.
 using System;
 using System.Collections.Generic;
 
@@ -39,5 +39,10 @@ namespace TaleWorlds.Library
 
     public class MBList<T> : List<T>
     {
+    }
+
+    public static class Debug
+    {
+        public static void Print(string message) => Console.Error.WriteLine(message);
     }
 }
