@@ -117,8 +117,8 @@ public class AutoBlockTests
     {
         // Distance 1.5, length 1 m, speed 90 and progress 0.5 give a dodge of 0.45.
         var game = Play.Start("\"UseAutoBlockDodge\":true");
-        Assert.Equal("time 0.10 defend DefendRight look (0.00, 1.00, 0.00) move (-0.45, 0.45)",
-            game.Run("enemy 0 1.5 left release 0.5 100 90 80") ?? game.Run("tick"));
+        game.Run("enemy 0 1.5 left release 0.5 100 90 80");
+        Assert.Equal("time 0.10 defend DefendRight look (0.00, 1.00, 0.00) move (-0.45, 0.45)", game.Run("tick"));
     }
 
     [Fact]

@@ -30,11 +30,13 @@ public static class HoldBlockMode
 
             // The reset is requested when 30% progress allows the switch to a new direction.
             // Until then the previous BlockDirection stays applied.
-            if (progress >= 0.3f && AutoBlockerBase.BlockDirection != blockDir)
-                IsReset = true;
-
             if (progress >= 0.3f)
+            {
+                if (AutoBlockerBase.BlockDirection != blockDir)
+                    IsReset = true;
+
                 AutoBlockerBase.BlockDirection = blockDir;
+            }
         }
 
         AutoBlockerBase.DodgeVec = AutoBlockerBase.DodgeBasedOnAttackDirection(focusEnemy);
