@@ -41,15 +41,14 @@ namespace AutoBlockRectBlock
                 var player = Agent.Main;
                 if (player == null || Mission.Current == null) return;
 
-                int f = (int)player.MovementFlags;
-                int defDir = f & 31744;    // 防御方向掩码
+                int defDir = (int)player.MovementFlags & 31744;    // 防御方向掩码
 
                 // 防御方向发生变化（且非无） → 重滚 BlockWindow
                 if (defDir != 0 && defDir != _lastDefendDir)
                 {
-                    var w = player.WieldedWeapon;
-                    if (w.CurrentUsageItem != null &&
-                        w.CurrentUsageItem.WeaponClass == TaleWorlds.Core.WeaponClass.TwoHandedSword)
+                    var weapon = player.WieldedWeapon;
+                    if (weapon.CurrentUsageItem != null &&
+                        weapon.CurrentUsageItem.WeaponClass == TaleWorlds.Core.WeaponClass.TwoHandedSword)
                     {
                         BlockWindow.LastBlockTime = Mission.Current.CurrentTime;
                     }

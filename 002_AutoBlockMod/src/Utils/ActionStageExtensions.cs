@@ -10,7 +10,7 @@ namespace AutoBlockMod.Utils
         /// <summary>
         /// Only the release stage counts as attacking. The ready and quick-ready stages do not.
         /// </summary>
-        public static bool IsAttacking(this Agent.ActionStage flag) => flag == Agent.ActionStage.AttackRelease;
-        public static bool IsAttack(this Agent.ActionStage flag) => flag == Agent.ActionStage.AttackReady || flag == Agent.ActionStage.AttackQuickReady || flag == Agent.ActionStage.AttackRelease;
+        public static bool IsAttacking(this Agent.ActionStage stage) => stage == Agent.ActionStage.AttackRelease;
+        public static bool IsAttack(this Agent.ActionStage stage) => stage == Agent.ActionStage.AttackReady || stage == Agent.ActionStage.AttackQuickReady || stage == Agent.ActionStage.AttackRelease;
     }
 }
