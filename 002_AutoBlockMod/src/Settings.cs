@@ -145,7 +145,7 @@ public sealed class Settings
         catch { }
     }
 
-    // ── Türe dayanıklı okuyucular ────────────────────────────────────────
+    // ── Type-tolerant readers ────────────────────────────────────────────────
 
     private static bool GetBool(Dictionary<string, object> dict, string key, bool fallback)
         => dict.TryGetValue(key, out var v) && v is bool b ? b : fallback;

@@ -66,7 +66,7 @@ public static class AutoBlockerBase
             // The normalized offset is projected onto the look direction, then compared with
             // cos(AutoBlockAngle). With the default 25, the limit is about 0.906.
             var relativeDirection = Vec3.DotProduct(Agent.Main.LookDirection, (agent.Position - Agent.Main.Position).NormalizedCopy());
-            var limit = (float)Math.Cos(settings.AutoBlockAngle * Math.PI / 180); // Градусы в радианы → cos
+            var limit = (float)Math.Cos(settings.AutoBlockAngle * Math.PI / 180); // Degrees to radians, then cos
             if (relativeDirection < limit) continue;
 
             // The same action channel is read for both stage and progress.
