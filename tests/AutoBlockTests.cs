@@ -118,7 +118,7 @@ public class AutoBlockTests
         // Distance 1.5, length 1 m, speed 90 and progress 0.5 give a dodge of 0.45.
         var game = Play.Start("\"UseAutoBlockDodge\":true");
         game.Run("enemy 0 1.5 left release 0.5 100 90 80");
-        Assert.Equal("time 0.10 defend DefendRight look (0.00, 1.00, 0.00) move (-0.45, 0.45)", game.Run("tick"));
+        Assert.Equal("time 0.10 defend DefendRight look (0.00, 1.00, 0.00) move (-0.45, 0.45) at (-0.05, 0.05)", game.Run("tick"));
     }
 
     [Fact]
@@ -126,7 +126,7 @@ public class AutoBlockTests
     {
         var game = Play.Start("\"UseAutoBlockDirectionAssist\":true");
         game.Run(LeftSwing);
-        Assert.Equal("time 0.10 defend DefendRight look (0.07, 1.00, 0.00) move (0.00, 0.00)", game.Run("tick"));
+        Assert.Equal("time 0.10 defend DefendRight look (0.07, 1.00, 0.00) move (0.00, 0.00) at (0.00, 0.00)", game.Run("tick"));
     }
 
     [Fact]

@@ -150,7 +150,7 @@ namespace Launcher
         }
 
         /// <summary>
-        /// One frame: the mission time advances, every module's OnApplicationTick runs, then the controller's OnPreMissionTick.
+        /// One frame: the mission time advances, every module's OnApplicationTick runs, then the controller's OnPreMissionTick, and the player moves.
         /// </summary>
         private string Tick(float dt)
         {
@@ -159,11 +159,17 @@ namespace Launcher
                 subModule.OnApplicationTick(dt);
             _controller.OnPreMissionTick(dt);
 
+            // The player walks one metre a second at full input: y along where they look, x to their right.
             var player = Agent.Main;
+            var forward = new Vec3(player.LookDirection.x, player.LookDirection.y).NormalizedCopy();
+            var input = player.MovementInputVector;
+            player.Position = new Vec3(player.Position.x + (forward.y * input.x + forward.x * input.y) * dt,
+                player.Position.y + (forward.y * input.y - forward.x * input.x) * dt, player.Position.z);
+
             var defend = player.GetDefendMovementFlag();
-            return string.Format(CultureInfo.InvariantCulture, "time {0:0.00} defend {1} look ({2:0.00}, {3:0.00}, {4:0.00}) move ({5:0.00}, {6:0.00})",
+            return string.Format(CultureInfo.InvariantCulture, "time {0:0.00} defend {1} look ({2:0.00}, {3:0.00}, {4:0.00}) move ({5:0.00}, {6:0.00}) at ({7:0.00}, {8:0.00})",
                 _mission.CurrentTime, defend == 0 ? "none" : defend.ToString(), player.LookDirection.x, player.LookDirection.y,
-                player.LookDirection.z, player.MovementInputVector.x, player.MovementInputVector.y);
+                player.LookDirection.z, player.MovementInputVector.x, player.MovementInputVector.y, player.Position.x, player.Position.y);
         }
 
         private static float Number(string word) => float.Parse(word, NumberStyles.Float, CultureInfo.InvariantCulture);
